@@ -149,6 +149,17 @@ namespace FLogger4net.Tests
         }
 
         [Fact]
+        public void linesBelowTheCacheSizeReachTheFileOnceTheWriteIntervalHasPassed()
+        {
+            String category = "timed-" + Guid.NewGuid();
+            FLogger.getInstance().writeLog(category, ConstantCLS.INFO, "one");
+            waitForText(category, "one");
+            FLogger.getInstance().writeLog(category, ConstantCLS.INFO, "two");
+
+            waitForText(category, "two");
+        }
+
+        [Fact]
         public void aFullFileIsRenamedWithDateAndTimeAndANewOneBegins()
         {
             FLogger logger = FLogger.getInstance();

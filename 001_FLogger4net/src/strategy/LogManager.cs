@@ -34,7 +34,8 @@ namespace FLogger4net.strategy
         public List<StringBuilder> alLogBufB = new List<StringBuilder>();
 
         /// <summary>
-        /// Milliseconds since 1970 UTC, set when the item is created.
+        /// Milliseconds since 1970 UTC, set when the item is created and moved on by
+        /// WRITE_LOG_INV_TIME at each write.
         /// </summary>
         public long nextWriteTime = 1000L;
 
@@ -304,13 +305,15 @@ namespace FLogger4net.strategy
         {
             // 要计算时，先将初始时间以世界协调时间 (UTC) 表示:  
             Int64 ticks1970 = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks;
+            Int64 now = (System.DateTime.UtcNow.Ticks - ticks1970) / 10000L;
             foreach (KeyValuePair<String, LogFileItem> kv in logFileMap)
             {
                 LogFileItem lfi = kv.Value;
-                //缓存满或强制时写入
+                //缓存满、到时或强制时写入
 
-                if (SINGLE_LOG_CACHE_SIZE <= lfi.currCacheSize || bIsForce)
+                if (SINGLE_LOG_CACHE_SIZE <= lfi.currCacheSize || lfi.nextWriteTime <= now || bIsForce)
                 {
+                    lfi.nextWriteTime = now + WRITE_LOG_INV_TIME;
                     List<StringBuilder> alLogBuf = null;
                     lock (lfi)
                     {
