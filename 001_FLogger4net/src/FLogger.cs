@@ -106,6 +106,9 @@ namespace FLogger4net
         /// </summary>
         public void writeLog(int level, String logMsg)
         {
+            // The category is the level's name in lower case, as the level methods use; a level
+            // missing from LOG_DESC_MAP gives an empty name and is left to the LOG_LEVEL filter.
+            writeLog(Convert.ToString(ConstantCLS.LOG_DESC_MAP[level.ToString()]).ToLower(), level, logMsg);
         }
 
         /// <summary>

@@ -100,6 +100,18 @@ namespace FLogger4net.Tests
         }
 
         [Fact]
+        public void writeLogWithoutCategoryWritesToTheLevelsFileAndDropsAnUnknownLevel()
+        {
+            String unknown = "unknown-" + Guid.NewGuid();
+            String message = "warn-" + Guid.NewGuid();
+            FLogger.getInstance().writeLog(99, unknown);
+            FLogger.getInstance().writeLog(ConstantCLS.WARN, message);
+
+            Assert.Matches(new Regex("^\\[WARN\\] " + TIME + " \\[[^\\]]*\\] " + message + "$", RegexOptions.Multiline), waitForText("warn", message));
+            Assert.DoesNotContain(Directory.GetFiles(dayFolder()), f => readShared(f).Contains(unknown));
+        }
+
+        [Fact]
         public void logLevelInTheSettingsFileDropsTheLevelsItDoesNotList()
         {
             FLogger logger = FLogger.getInstance();
