@@ -47,7 +47,11 @@ namespace FLogger4net
             // Every FLogger construction starts another thread running the same shared LogManager
             // loop, so the singleton accessor is the way to keep to one writer thread.
             System.Threading.Thread t = new System.Threading.Thread(logManager.run);
+            // A background thread lets the program end with its own threads; what is still
+            // buffered then is written by close() as the process exits.
+            t.IsBackground = true;
             t.Start();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => close();
         }
 
         /// <summary>

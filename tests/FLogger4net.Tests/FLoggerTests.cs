@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using FLogger4net;
@@ -169,6 +170,23 @@ namespace FLogger4net.Tests
             FLogger.getInstance().writeLog(category, ConstantCLS.INFO, "two");
 
             waitForText(category, "two");
+        }
+
+        [Fact]
+        public void closeWritesWhatIsBufferedAndEndsTheRunLoop()
+        {
+            LogManager manager = new LogManager();
+            Thread writer = new Thread(manager.run);
+            writer.Start();
+            String category = "close-" + Guid.NewGuid();
+            manager.addLog(category, new StringBuilder("first\n"));
+            waitForText(category, "first");
+            manager.addLog(category, new StringBuilder("buffered\n"));
+
+            manager.close();
+
+            Assert.Contains("buffered", readShared(Path.Combine(dayFolder(), category + ".log")));
+            Assert.True(writer.Join(TimeSpan.FromSeconds(20)), "run() did not return after close()");
         }
 
         [Fact]

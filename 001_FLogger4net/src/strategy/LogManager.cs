@@ -303,41 +303,46 @@ namespace FLogger4net.strategy
 
         private void flush(bool bIsForce)
         {
-            // 要计算时，先将初始时间以世界协调时间 (UTC) 表示:  
-            Int64 ticks1970 = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks;
-            Int64 now = (System.DateTime.UtcNow.Ticks - ticks1970) / 10000L;
-            foreach (KeyValuePair<String, LogFileItem> kv in logFileMap)
+            // One pass at a time: the final flush of close() must not overlap the writer thread's
+            // pass, or both could create and write the same file.
+            lock (logFileMap)
             {
-                LogFileItem lfi = kv.Value;
-                //缓存满、到时或强制时写入
-
-                if (SINGLE_LOG_CACHE_SIZE <= lfi.currCacheSize || lfi.nextWriteTime <= now || bIsForce)
+                // 要计算时，先将初始时间以世界协调时间 (UTC) 表示:  
+                Int64 ticks1970 = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks;
+                Int64 now = (System.DateTime.UtcNow.Ticks - ticks1970) / 10000L;
+                foreach (KeyValuePair<String, LogFileItem> kv in logFileMap)
                 {
-                    lfi.nextWriteTime = now + WRITE_LOG_INV_TIME;
-                    List<StringBuilder> alLogBuf = null;
-                    lock (lfi)
+                    LogFileItem lfi = kv.Value;
+                    //缓存满、到时或强制时写入
+
+                    if (SINGLE_LOG_CACHE_SIZE <= lfi.currCacheSize || lfi.nextWriteTime <= now || bIsForce)
                     {
-                        // Swapping the buffer and zeroing the size under the lock hands the filled
-                        // buffer to this thread; the write happens outside the lock so adds are
-                        // not held up.
-                        if (lfi.currLogBuff == 'A')
+                        lfi.nextWriteTime = now + WRITE_LOG_INV_TIME;
+                        List<StringBuilder> alLogBuf = null;
+                        lock (lfi)
                         {
-                            alLogBuf = lfi.alLogBufA;
-                            lfi.currLogBuff = 'B';
+                            // Swapping the buffer and zeroing the size under the lock hands the filled
+                            // buffer to this thread; the write happens outside the lock so adds are
+                            // not held up.
+                            if (lfi.currLogBuff == 'A')
+                            {
+                                alLogBuf = lfi.alLogBufA;
+                                lfi.currLogBuff = 'B';
+                            }
+                            else
+                            {
+                                alLogBuf = lfi.alLogBufB;
+                                lfi.currLogBuff = 'A';
+                            }
+                            lfi.currCacheSize = 0;
                         }
-                        else
-                        {
-                            alLogBuf = lfi.alLogBufB;
-                            lfi.currLogBuff = 'A';
-                        }
-                        lfi.currCacheSize = 0;
+                        createLogFile(lfi);
+                        int nWriteSize = writeToFile(lfi.fullLogFileName, alLogBuf);
+
+                        lfi.currLogSize += nWriteSize;
                     }
-                    createLogFile(lfi);
-                    int nWriteSize = writeToFile(lfi.fullLogFileName, alLogBuf);
 
-                    lfi.currLogSize += nWriteSize;
                 }
-
             }
         }
     }
