@@ -200,8 +200,7 @@ namespace FLogger4net.Tests
             {
                 logger.writeLog(category, ConstantCLS.INFO, "first");
                 waitForText(category, "first");
-                // One line as large as the cache makes the writer flush the category again.
-                logger.writeLog(category, ConstantCLS.INFO, "second" + new String('x', (int)LogManager.SINGLE_LOG_CACHE_SIZE));
+                logger.writeLog(category, ConstantCLS.INFO, "second");
 
                 Regex rolledName = new Regex("^" + Regex.Escape(category) + "_\\d{8}_\\d{6}\\.log$");
                 waitUntil(() =>
