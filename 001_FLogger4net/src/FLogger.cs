@@ -159,7 +159,7 @@ namespace FLogger4net
             {
                 try
                 {
-                    Console.WriteLine(CommUtil.GetBytesOfString(ConstantCLS.CFG_CHARSET_NAME, sbLogMsg.ToString()) + ConstantCLS.CFG_CHARSET_NAME);
+                    Console.WriteLine(CommUtil.GetBytesOfString(ConstantCLS.CFG_CHARSET_NAME, sbLogMsg.ToString()));
                     
                 }
                 catch (Exception se)

@@ -15,15 +15,16 @@ namespace FLogger4net.utils
             // before the milliseconds.
             StringBuilder sbFullDateTime = new StringBuilder(30);
 
-            // Each field reads DateTime.Now separately, so a call that straddles a second or
-            // midnight boundary can mix values from two instants.
-            int year = System.DateTime.Now.Year;
-            int month = System.DateTime.Now.Month;
-            int day = System.DateTime.Now.Day;
-            int hour = System.DateTime.Now.Hour;
-            int minute = System.DateTime.Now.Minute;
-            int second = System.DateTime.Now.Second;
-            int milisecond = System.DateTime.Now.Millisecond;
+            // All fields come from one reading of the clock, so a call at a midnight or month
+            // boundary cannot mix values from two instants.
+            System.DateTime now = System.DateTime.Now;
+            int year = now.Year;
+            int month = now.Month;
+            int day = now.Day;
+            int hour = now.Hour;
+            int minute = now.Minute;
+            int second = now.Second;
+            int milisecond = now.Millisecond;
 
             sbFullDateTime.Append(year);
             sbFullDateTime.Append("-");
@@ -80,9 +81,10 @@ namespace FLogger4net.utils
             // folders.
             StringBuilder sbPCDate = new StringBuilder(30);
 
-            int year = System.DateTime.Now.Year;
-            int month = System.DateTime.Now.Month;
-            int day = System.DateTime.Now.Day;
+            System.DateTime now = System.DateTime.Now;
+            int year = now.Year;
+            int month = now.Month;
+            int day = now.Day;
 
             sbPCDate.Append(year);
             sbPCDate.Append(c);
@@ -108,9 +110,10 @@ namespace FLogger4net.utils
             // No separator, for example 20160324; used in rolled-over file names.
             StringBuilder sbPCDate = new StringBuilder(30);
 
-            int year = System.DateTime.Now.Year;
-            int month = System.DateTime.Now.Month;
-            int day = System.DateTime.Now.Day;
+            System.DateTime now = System.DateTime.Now;
+            int year = now.Year;
+            int month = now.Month;
+            int day = now.Day;
 
             sbPCDate.Append(year);
             if (month < 10)
@@ -136,9 +139,10 @@ namespace FLogger4net.utils
             // on one name.
             StringBuilder sbCurrTime = new StringBuilder(30);
 
-            int hour = System.DateTime.Now.Hour;
-            int minute = System.DateTime.Now.Minute;
-            int second = System.DateTime.Now.Second;
+            System.DateTime now = System.DateTime.Now;
+            int hour = now.Hour;
+            int minute = now.Minute;
+            int second = now.Second;
 
             if (hour < 10)
             {
