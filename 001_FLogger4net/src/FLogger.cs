@@ -15,7 +15,7 @@ namespace FLogger4net
         /// <summary>
         /// Lock object for the double-checked creation of the single FLogger instance.
         /// </summary>
-        private static readonly object obejct = new object();
+        private static readonly object syncRoot = new object();
         private static FLogger instance;
         
 
@@ -28,7 +28,7 @@ namespace FLogger4net
              // stops two threads that both saw null from each creating a logger.
              if (instance == null)
              {  
-                lock (obejct )
+                lock (syncRoot)
                 {
                     if (instance == null)
                     {
