@@ -66,10 +66,10 @@ namespace FLogger4net.strategy
         public static long SINGLE_LOG_FILE_SIZE = CommUtil.getConfigByLong("SINGLE_LOG_FILE_SIZE", 1024 * 1024L);
         public static long SINGLE_LOG_CACHE_SIZE = CommUtil.getConfigByLong("SINGLE_LOG_CACHE_SIZE", 10 * 1024L);
         /// <summary>
-        /// Holds ticks, not milliseconds, despite the name; subtract it from UTC ticks and divide
-        /// by 10000 to get epoch milliseconds.
+        /// Ticks of 1970-01-01 UTC; subtract it from UTC ticks and divide by 10000 to get epoch
+        /// milliseconds.
         /// </summary>
-        static long Jan1st1970Ms = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks;
+        static long Jan1st1970Ticks = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks;
         private static readonly object syncRoot = new object();
         bool bIsRun = true;
 
@@ -112,7 +112,7 @@ namespace FLogger4net.strategy
                     {
                         logFileItem = new LogFileItem();
                         logFileItem.logFileName = logFileName;
-                        logFileItem.nextWriteTime = (System.DateTime.UtcNow.Ticks - Jan1st1970Ms) / 10000L + WRITE_LOG_INV_TIME;
+                        logFileItem.nextWriteTime = (System.DateTime.UtcNow.Ticks - Jan1st1970Ticks) / 10000L + WRITE_LOG_INV_TIME;
                         logFileMap.TryAdd(logFileName, logFileItem);
                     }
                     else
@@ -308,8 +308,7 @@ namespace FLogger4net.strategy
             lock (logFileMap)
             {
                 // 要计算时，先将初始时间以世界协调时间 (UTC) 表示:  
-                Int64 ticks1970 = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).Ticks;
-                Int64 now = (System.DateTime.UtcNow.Ticks - ticks1970) / 10000L;
+                Int64 now = (System.DateTime.UtcNow.Ticks - Jan1st1970Ticks) / 10000L;
                 foreach (KeyValuePair<String, LogFileItem> kv in logFileMap)
                 {
                     LogFileItem lfi = kv.Value;
