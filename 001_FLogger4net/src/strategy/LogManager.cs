@@ -190,7 +190,7 @@ namespace FLogger4net.strategy
                 String tmpDateOfDay = ConstantCLS.CFG_LOG_PATH + "/" + pcDate;
                 if (!Directory.Exists(tmpDateOfDay))
                 {
-                    DirectoryInfo tmpDi = Directory.CreateDirectory(tmpDateOfDay);
+                    Directory.CreateDirectory(tmpDateOfDay);
                 }
 
                 lfi.fullLogFileName = tmpDateOfDay + "/" + lfi.logFileName + ".log";
@@ -230,8 +230,6 @@ namespace FLogger4net.strategy
                 for (int i = 0; i < sbLogMsg.Count; i++)
                 {
                     StringBuilder item = sbLogMsg[i];
-
-                    byte[] bytes = CommUtil.StringToBytes(item.ToString());
 
                     writer.WriteLine(item.ToString());
                     // Counts characters, not bytes, so for multi-byte text currLogSize falls short
