@@ -46,22 +46,22 @@ namespace FLogger4net.utils
         /// </summary>
         public static string GetBytesOfString(string sType, string strSource)
         {
-            Byte[] ids = null;
-            // Only UTF8, UTF-8 and ASCII are handled; any other name leaves ids null, and
+            Byte[] bytes = null;
+            // Only UTF8, UTF-8 and ASCII are handled; any other name leaves bytes null, and
             // GetString then throws, which the caller catches.
             switch (sType)
             {
                 case "UTF8":
                 case "UTF-8":
-                    ids = Encoding.UTF8.GetBytes(strSource);
+                    bytes = Encoding.UTF8.GetBytes(strSource);
                     break;
                 case "ASCII":
-                    ids = Encoding.ASCII.GetBytes(strSource);
+                    bytes = Encoding.ASCII.GetBytes(strSource);
                     break;
             }
             // Bytes from one encoding are decoded with the system default code page, so non-ASCII
             // text can come out changed.
-            return Encoding.Default.GetString(ids);
+            return Encoding.Default.GetString(bytes);
         }
 
         private static void MessageBox(string v)
