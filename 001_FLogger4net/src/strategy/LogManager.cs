@@ -212,9 +212,8 @@ namespace FLogger4net.strategy
             }
         }
 
-        private void MessageBox(object p)
+        private void MessageBox(object message)
         {
-            ;
         }
 
         /// <summary>

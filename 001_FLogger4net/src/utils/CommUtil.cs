@@ -64,7 +64,7 @@ namespace FLogger4net.utils
             return Encoding.Default.GetString(bytes);
         }
 
-        private static void MessageBox(string v)
+        private static void MessageBox(string message)
         {
         }
 
